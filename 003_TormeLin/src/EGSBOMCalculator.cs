@@ -1,0 +1,11 @@
+using GarteBex;
+
+namespace TormeLin
+{
+    public class EGSBOMCalculator
+    {
+        public EGSBOMCalculator(EGSBOMDetails BOM)
+        {
+        }
+    }
+}
