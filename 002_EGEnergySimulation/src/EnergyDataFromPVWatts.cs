@@ -18,6 +18,7 @@ namespace EGEnergySimulation
 	{
 		private response PVWattOutput;
 		public string PVWattOutputXMLData;
+		public static string ServiceURL = "https://developer.nrel.gov/api/pvwatts/v6.xml";
 
 		public EnergyDataFromPVWatts(string PVWattsAPIKey, double Lat, double Long, double DCCapacity, double azimuth, double tilt, int arrayType, int moduleType, double losses, double DCtoACRatio, double InverterEfficiency)
 		{
@@ -82,8 +83,6 @@ namespace EGEnergySimulation
 			List<decimal> dcList = new List<decimal>();
 			if (PVWattOutput != null)
 			{
-				// A parsed reply without a dcmonthly block, as in an error reply, would throw here
-				// rather than return an empty list.
 				IEnumerable<responseOutputsDcmonthlyDcmonthly> responseOutputsDcmonthlyDcmonthly = PVWattOutput.outputs.dcmonthly.dcmonthly;
 				// Months are added in the reply's order, so index 0 is the first month the service
 				// lists.
@@ -180,7 +179,7 @@ namespace EGEnergySimulation
 			{
 				// Numbers are formatted with the current culture, so a comma decimal separator
 				// would change values such as a latitude of 39.74 in the query.
-				Uri pvWattApiString = new Uri("https://developer.nrel.gov/api/pvwatts/v6.xml?api_key=" + PVWattsAPIKey + "&lat=" + Lat + "&lon=" + Long + "&system_capacity=" + DCCapacity + "&azimuth=" + azimuth + "&tilt=" + tilt + "&array_type=" + arrayType + "&module_type=" + moduleType + "&losses=" + losses + "&timeframe=monthly&dc_ac_ratio=" + DCtoACRatio + "&inv_eff=" + InverterEfficiency);
+				Uri pvWattApiString = new Uri(ServiceURL + "?api_key=" + PVWattsAPIKey + "&lat=" + Lat + "&lon=" + Long + "&system_capacity=" + DCCapacity + "&azimuth=" + azimuth + "&tilt=" + tilt + "&array_type=" + arrayType + "&module_type=" + moduleType + "&losses=" + losses + "&timeframe=monthly&dc_ac_ratio=" + DCtoACRatio + "&inv_eff=" + InverterEfficiency);
 				ServicePointManager.Expect100Continue = true;
 				// Assigning these process-wide settings affects every later request made through
 				// ServicePointManager, not only this one.
