@@ -288,7 +288,7 @@ namespace TorreMex
             if ((CurrentArray != null) && (CurrentArray.PanelCount > 0))
             {
                 UserResponseResult res = EGSolarApp.Instance().UserResponse.GetYesNoConfirmation("Do you want to save Array?", "EGSolar");
-                if (res == UserResponseResult.Yes)
+                if (res == UserResponseResult.YES)
                 {
                     AddArray();
                 }

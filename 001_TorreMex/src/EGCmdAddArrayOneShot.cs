@@ -47,7 +47,7 @@ namespace TorreMex
 
         /// <summary>
         /// Selects a face, builds the placement data, runs the jig and on OK turns the placed
-        /// panels into the array model. On no usable face the dialog closes.
+        /// panels into the array model and shows the dialog. On no usable face nothing is shown.
         /// </summary>
         protected override void Excute()
         {
@@ -96,6 +96,9 @@ namespace TorreMex
                     }
                     else
                         EGLogger.Instance().UserLog.Error("null pgData.PanelInstCadData");
+                    // The dialog lets the user adjust, save or discard the placed array.
+                    SetupUI();
+                    base.Excute();
                 }
             }
             else
@@ -148,6 +151,7 @@ namespace TorreMex
                     pgData.SolarPlane = EGSolarGeometryHelper.GetSolarPlane(supportPlane, CurrentArray);
                     pgData.PanelArray = CurrentArray;
                     pgData.BoundingPointsLst = points;
+                    pgData.BoundingPoints = points.FirstOrDefault();
                     pgData.SupportPlane = supportPlane;
                     pgData.PanelPlacementPlane = EGSolarGeometryHelper.GetPanelPlacementPlane(pgData);
 

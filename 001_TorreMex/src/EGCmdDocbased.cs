@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EGSolar;
 using EGBase;
-using EGSolar.Attribute;
 
 namespace TorreMex
 {

@@ -78,11 +78,11 @@ namespace TorreMex
         }
 
         /// <summary>
-        /// Requires Excute to have created FormsDlgHost; otherwise FormsDlgHost is null.
+        /// Does nothing before Excute has created FormsDlgHost.
         /// </summary>
         protected void Close()
         {
-            FormsDlgHost.Close();
+            FormsDlgHost?.Close();
         }
     }
 }

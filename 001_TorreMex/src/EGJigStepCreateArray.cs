@@ -114,7 +114,7 @@ namespace TorreMex
                 double ColumnSpacing = panelsArray.PanelSpacing.ColumnSpacing;
                 // CreatePanels receives the row spacing projected onto the solar plane, not the
                 // raw RowSpacing; the column spacing is passed unchanged.
-                Point3d cpt = EGSolarGeometryHelper.GetProjectedDistanceOnSolarPlane(panelPlacementPlane, ht, RowSpacingAlongSolarPlane, width, ColumnSpacing, out var panelDistAlongSolarPl1, out var panelDistAlongSolarPl2);
+                EGSolarGeometryHelper.GetProjectedDistanceOnSolarPlane(panelPlacementPlane, ht, RowSpacingAlongSolarPlane, width, ColumnSpacing, out var panelDistAlongSolarPl1, out var panelDistAlongSolarPl2);
          
                 CreatePanels(panelPlacementPlane, boundPts, this.SupportPlane, width, ht, panelDistAlongSolarPl1, ColumnSpacing, isStag);
             }

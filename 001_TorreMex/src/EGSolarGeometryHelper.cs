@@ -4,7 +4,6 @@ using System.Linq;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using EGSolar;
-using MathNetExtensionMethods = EGSolar.MathNetExtensionMethods;
 using BrepLib = Teigha.BoundaryRepresentation;
 using EGBase;
 
