@@ -1,14 +1,13 @@
-using Teigha.Colors;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
-using GarteBex;
+using EGSolar;
 
 namespace TorreMex
 {
 
     public class EGSPanelInstCadData
     {
-        public EGSPanelInstCadData(GarteBex.EGSPanelSpec pSpec, Point3d loc, Vector3d wdir, Vector3d nor)
+        public EGSPanelInstCadData(EGSPanelSpec pSpec, Point3d loc, Vector3d wdir, Vector3d nor)
         {
             PanelSpec = pSpec;
             PanelLoc = loc;

@@ -1,4 +1,4 @@
-using GarteBex;
+using EGSolar;
 using System.Text;
 
 namespace TormeLin
@@ -9,13 +9,13 @@ namespace TormeLin
         /// Reads the BOM from the app's current document on every access, so each use reflects
         /// whichever document is open at that moment.
         /// </summary>
-        EGSBOMDetails CurrentBOM => GarteBexApp.Instance().TheDocument.BOM;
+        EGSBOMDetails CurrentBOM => EGSolarApp.Instance().TheDocument.BOM;
 
 
 
         void GetBOMData(StringBuilder sb)
         {
-            string currency = GarteBexApp.Instance().TheDocument.Currency;
+            string currency = EGSolarApp.Instance().TheDocument.Currency;
             string unitprice = "Unit Price(" + currency + ")";
             string netprice = "Net Price(" + currency + ")";
             // The currency goes into the price column names, for example "Unit Price(EUR)", so the
@@ -54,7 +54,7 @@ namespace TormeLin
 
         void AddProjectname(StringBuilder sb)
         {
-            string prjName = GarteBexApp.Instance().TheDocument.LocationDetails.Name;
+            string prjName = EGSolarApp.Instance().TheDocument.LocationDetails.Name;
             string files = string.Format("{0}, {1}", "Project name:", prjName);
             sb.AppendLine(files);
         }

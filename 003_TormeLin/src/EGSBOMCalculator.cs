@@ -1,4 +1,4 @@
-using GarteBex;
+using EGSolar;
 
 namespace TormeLin
 {
