@@ -41,7 +41,7 @@ namespace EGSolar
                 double price = TotalPrice - TotalPrice * Discount / 100;
                 if (IsRoundingupRequired && RoundingupFactor > 0)
                 {
-                    // Rounding the quotient first keeps 900.0000000001 from going up a step.
+                    // Rounding the quotient first keeps 2.1 / 0.7 = 3.0000000000000004 from going up a step.
                     price = Math.Ceiling(Math.Round(price / RoundingupFactor, 6)) * RoundingupFactor;
                 }
                 return price;
