@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Teigha.DatabaseServices;
 using Teigha.Geometry;
 
 namespace Teigha.Geometry
@@ -83,5 +84,31 @@ namespace Teigha.GraphicsInterface
     public class WorldDraw
     {
         public WorldGeometry Geometry { get; } = new WorldGeometry();
+    }
+}
+
+namespace Teigha.BoundaryRepresentation
+{
+    /// <summary>The face a path names, in the coordinates of the path's outermost container.</summary>
+    public class Face : IDisposable
+    {
+        public Face(FullSubentityPath path)
+        {
+            ObjectId[] ids = path.GetObjectIds();
+            var region = ((Entity)ids[ids.Length - 1].Target).GetSubentity(path) as Region;
+            if (region != null)
+            {
+                Matrix3d toOuter = ids.Take(ids.Length - 1).Select(id => id.Target).OfType<BlockReference>()
+                    .Aggregate(Matrix3d.Identity, (m, br) => m * br.BlockTransform);
+                Surface = new ExternalBoundedSurface(new[] { region.Loop.Select(p => p.TransformBy(toOuter)) });
+            }
+        }
+
+        /// <summary>Null when the path names no face.</summary>
+        public ExternalBoundedSurface Surface { get; }
+
+        public void Dispose()
+        {
+        }
     }
 }
