@@ -266,7 +266,6 @@ namespace Teigha.DatabaseServices
         }
 
         public void Add(TypedValue value) => m_values.Add(value);
-        public TypedValue[] AsArray() => m_values.ToArray();
         public IEnumerator<TypedValue> GetEnumerator() => m_values.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
