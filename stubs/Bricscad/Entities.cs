@@ -25,11 +25,9 @@ namespace Teigha.DatabaseServices
         public SubentityId(SubentityType type, int index)
         {
             Type = type;
-            Index = index;
         }
 
         public SubentityType Type { get; }
-        public int Index { get; }
     }
 
     /// <summary>The ids from the outermost container down to the entity, and which part of it.</summary>

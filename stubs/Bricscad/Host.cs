@@ -34,11 +34,10 @@ namespace Bricscad
             }
             catch (ReflectionTypeLoadException e)
             {
-                // Types built on libraries this runtime lacks (WPF under Mono) are left out.
                 types = e.Types.Where(t => t != null).ToArray();
             }
             var commands = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
-            foreach (MethodInfo method in types.SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static)))
+            foreach (MethodInfo method in types.SelectMany(StaticMethods))
             {
                 var attr = method.GetCustomAttribute<CommandMethodAttribute>();
                 if (attr != null)
@@ -90,6 +89,19 @@ namespace Bricscad
             app.Terminate();
         }
 
+        /// <summary>None for a type built on a library this runtime lacks (WPF under Mono).</summary>
+        private static MethodInfo[] StaticMethods(Type type)
+        {
+            try
+            {
+                return type.GetMethods(BindingFlags.Public | BindingFlags.Static);
+            }
+            catch (TypeLoadException)
+            {
+                return new MethodInfo[0];
+            }
+        }
+
         private static Action HostCommand(string name, Document doc)
         {
             DocumentCollection docs = Application.DocumentManager;
@@ -100,12 +112,8 @@ namespace Bricscad
                 case "DOC":
                     return () =>
                     {
-                        Document other = docs.Find("Drawing" + Editor.ReadLine("Drawing number: "));
-                        if (other != null)
-                        {
-                            docs.MdiActiveDocument = other;
-                        }
-                        Console.WriteLine((other == null ? "No such drawing; " : "") + docs.MdiActiveDocument.Name + " is current.");
+                        docs.MdiActiveDocument = docs.Find("Drawing" + Editor.ReadLine("Drawing number: ")) ?? doc;
+                        Console.WriteLine(docs.MdiActiveDocument.Name + " is current.");
                     };
                 case "CLOSE":
                     return () => docs.Close(doc);
