@@ -12,7 +12,13 @@ using Xunit;
 
 namespace TorreMex.Tests
 {
-    public class PluginTests : IClassFixture<PluginFixture>
+    [CollectionDefinition("Plugin")]
+    public class PluginCollection : ICollectionFixture<PluginFixture>
+    {
+    }
+
+    [Collection("Plugin")]
+    public class PluginTests
     {
         private readonly PluginFixture m_Fixture;
         private static int s_Drawings;
@@ -26,7 +32,7 @@ namespace TorreMex.Tests
 
         /// <summary>Opens a new drawing holding a project and makes that project current, as
         /// EGStartDesign's OK leaves it.</summary>
-        private static Document NewProjectDrawing(bool trialMode)
+        internal static Document NewProjectDrawing(bool trialMode)
         {
             Document doc = Application.DocumentManager.Add("TestDrawing" + ++s_Drawings);
             App.TrialMode = false;
