@@ -108,14 +108,10 @@ namespace TorreMex
         private EGCmdHandler GetCmdHandler(string p, EGSolarDocument doc)
         {
             EGCmdHandler ret_val;
-            // The comparison ignores case. ERASE and SAVE get a handler.
+            // The comparison ignores case. Only ERASE currently gets a handler.
             if( string.Compare(p, "ERASE", true) == 0)
             {
                 ret_val= new EGCmdHandler_Erase(doc);
-            }
-            else if (string.Compare(p, "SAVE", true) == 0)
-            {
-                ret_val = new EGCmdHandler_SAVE(doc);
             }
             else
             {

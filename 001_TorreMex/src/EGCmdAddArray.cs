@@ -21,7 +21,7 @@ namespace TorreMex
     public partial class EGCmdAddArray : EGCmdFormsDlgModal
     {
         /// <summary>
-        /// Kept as a field but not assigned in the code shown here.
+        /// Set by SelectSubEntity to the picked roof face.
         /// </summary>
         FullSubentityPath SubentityPath = FullSubentityPath.Null;
         public EGCmdAddArray()

@@ -104,7 +104,7 @@ namespace Teigha.DatabaseServices
         public ObjectId BlockTableId { get; }
         public ObjectId NamedObjectsDictionaryId { get; }
         public TransactionManager TransactionManager { get; }
-        public UnitsValue Insunits { get; set; } = UnitsValue.Millimeters;
+        public UnitsValue Insunits { get; } = UnitsValue.Millimeters;
 
         /// <summary>Changed since the last save (the DBMOD variable).</summary>
         internal bool Modified { get; set; }

@@ -19,7 +19,6 @@ namespace Bricscad.EditorInput
         OK,
         Cancel,
         Error,
-        Keyword,
     }
 
     [Flags]
@@ -84,10 +83,8 @@ namespace Bricscad.EditorInput
     {
         public JigPromptPointOptions(string message)
         {
-            Message = message;
         }
 
-        public string Message { get; }
         public bool UseBasePoint { get; set; }
         public UserInputControls UserInputControls { get; set; }
     }

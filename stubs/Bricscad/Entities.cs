@@ -11,8 +11,6 @@ namespace Teigha.DatabaseServices
     {
         Null,
         Face,
-        Edge,
-        Vertex,
     }
 
     public enum Poly3dType

@@ -22,12 +22,6 @@ namespace Teigha.Geometry
 
     public struct Point2d
     {
-        public Point2d(double x, double y)
-        {
-            X = x;
-            Y = y;
-        }
-
         public double X { get; }
         public double Y { get; }
     }
@@ -113,12 +107,6 @@ namespace Teigha.Geometry
 
         /// <summary>The component perpendicular to normal.</summary>
         public Vector3d OrthoProjectTo(Vector3d normal) => this - normal * (DotProduct(normal) / normal.DotProduct(normal));
-
-        public Vector3d TransformBy(Matrix3d m)
-        {
-            var p = m.Apply(X, Y, Z, 0.0);
-            return new Vector3d(p.X, p.Y, p.Z);
-        }
 
         public static Vector3d operator *(Vector3d v, double f) => new Vector3d(v.X * f, v.Y * f, v.Z * f);
         public static Vector3d operator /(Vector3d v, double f) => new Vector3d(v.X / f, v.Y / f, v.Z / f);
@@ -417,7 +405,6 @@ namespace Teigha.Geometry
             items.AddRange(points);
         }
 
-        public int Count => items.Count;
         public Point3d this[int index] => items[index];
 
         public void Add(Point3d p) => items.Add(p);
