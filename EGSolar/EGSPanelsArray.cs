@@ -156,11 +156,16 @@ namespace EGSolar
         }
 
         /// <summary>
-        /// Deep copy that keeps Id and InvariantName, so it can replace this array.
+        /// Deep copy that keeps Id and InvariantName, so it can replace this array. In trial mode the
+        /// copy's name carries the trial marker, so a save erases its model.
         /// </summary>
         public object Clone()
         {
             EGSPanelsArray copy = (EGSPanelsArray)MemberwiseClone();
+            if (EGSolarApp.Instance().TrialMode && !InvariantName.Contains(EGSolarApp.Instance().m_strTrialMarker))
+            {
+                copy.InvariantName += EGSolarApp.Instance().m_strTrialMarker;
+            }
             copy.PlacementPref = new EGSPlacementPreference { IsPLStaggered = PlacementPref.IsPLStaggered, IsPPFlat = PlacementPref.IsPPFlat, IsPPTiltFaceAzimuth = PlacementPref.IsPPTiltFaceAzimuth };
             copy.PanelSpacing = new EGSPanelSpacing { RowSpacing = PanelSpacing.RowSpacing, ColumnSpacing = PanelSpacing.ColumnSpacing };
             copy.AllInstances = AllInstances.Select(p => new EGSPanelInstance(p.PanelSpecId, p.Location3D, p.UnitWidthDir, p.UnitHeightDir)).ToList();

@@ -23,14 +23,9 @@ namespace TorreMex
     {
         private FullSubentityPath SubentityPath = FullSubentityPath.Null;
 
-        /// <summary>
-        /// CurrentArray starts with the first spec ID of the current panel library; if that library
-        /// has no specs, FirstOrDefault yields a default pair and its Key is passed on as is.
-        /// </summary>
         public EGCmdAddArrayOneShot()
         {
             CurrentArray = new EGSPanelsArray();
-            CurrentArray.SetPanelSpecID(EGSolarApp.Instance().TheDocument.CurrentPanelLibrary.AllPanelSpecIDs.FirstOrDefault().Key);
         }
         protected override string Title
         {
@@ -48,9 +43,12 @@ namespace TorreMex
         /// <summary>
         /// Selects a face, builds the placement data, runs the jig and on OK turns the placed
         /// panels into the array model and shows the dialog. On no usable face nothing is shown.
+        /// CurrentArray starts with the first spec ID of the current panel library; if that library
+        /// has no specs, FirstOrDefault yields a default pair and its Key is passed on as is.
         /// </summary>
         protected override void Excute()
         {
+            CurrentArray.SetPanelSpecID(EGSolarApp.Instance().TheDocument.CurrentPanelLibrary.AllPanelSpecIDs.FirstOrDefault().Key);
             Doc = Application.DocumentManager.MdiActiveDocument;
             Ed = Doc.Editor;
             Db = Doc.Database;
@@ -151,14 +149,13 @@ namespace TorreMex
                     pgData.SolarPlane = EGSolarGeometryHelper.GetSolarPlane(supportPlane, CurrentArray);
                     pgData.PanelArray = CurrentArray;
                     pgData.BoundingPointsLst = points;
-                    pgData.BoundingPoints = points.FirstOrDefault();
                     pgData.SupportPlane = supportPlane;
                     pgData.PanelPlacementPlane = EGSolarGeometryHelper.GetPanelPlacementPlane(pgData);
 
                     ERXDrawJig jigCreateArray = new ERXDrawJig();
 
 
-                    EGJigStepCreateArray jigStepCreateArray = new EGJigStepCreateArray(pgData);
+                    EGJigStepCreateArrayTest jigStepCreateArray = new EGJigStepCreateArrayTest(pgData);
 
 
                     jigCreateArray.AddStep(jigStepCreateArray);

@@ -41,6 +41,8 @@ namespace TorreMex
 
         /// <summary>
         /// Closing always discards the clone's model without asking; only OK keeps the changes.
+        /// Unless OK replaced it, the picked array is drawn again, as outside trial mode the clone
+        /// shares its block name.
         /// </summary>
         protected override void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -49,6 +51,10 @@ namespace TorreMex
             {
                 EGSolarBcadHelper.DeleteArray(CurrentArray);
                 CurrentArray = null;
+            }
+            if (EGSolarApp.Instance().TheDocument.PanelArrays.Contains(m_SelectedArray))
+            {
+                EGSolarBcadHelper.CreateUpdateArrayModel(m_SelectedArray);
             }
 
             ERXBcadHelper.CancelLastBricsCADInteraction();
