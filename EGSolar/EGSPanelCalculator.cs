@@ -8,13 +8,13 @@ namespace EGSolar
     /// <summary>
     /// Lays out a grid of panels in the 2D coordinates of the placement plane: it returns the
     /// lower-left corners of the grid cells anchored at a point whose panels lie wholly inside the
-    /// boundary (and, for the obstruction form, wholly outside the obstruction).
+    /// boundary (and, for the obstruction forms, wholly outside every obstruction).
     /// </summary>
     public class EGSPanelCalculator
     {
         private const double Tol = 1e-6;
         private readonly List<Point2D> m_Boundary;
-        private readonly List<Point2D> m_Obstruction;
+        private readonly List<List<Point2D>> m_Obstructions;
         private readonly double m_Width;
         private readonly double m_Height;
         private readonly double m_ColumnStep;
@@ -27,9 +27,14 @@ namespace EGSolar
         }
 
         public EGSPanelCalculator(Polygon2D boundary, double width, double height, double rowSpacing, double columnSpacing, bool staggered, IEnumerable<Point2D> obstruction)
+            : this(boundary, width, height, rowSpacing, columnSpacing, staggered, new[] { obstruction })
+        {
+        }
+
+        public EGSPanelCalculator(Polygon2D boundary, double width, double height, double rowSpacing, double columnSpacing, bool staggered, IEnumerable<IEnumerable<Point2D>> obstructions)
         {
             m_Boundary = boundary.Vertices.ToList();
-            m_Obstruction = obstruction.ToList();
+            m_Obstructions = obstructions.Select(o => o.ToList()).ToList();
             m_Width = width;
             m_Height = height;
             m_ColumnStep = width + columnSpacing;
@@ -44,7 +49,7 @@ namespace EGSolar
 
         public IEnumerable<Point2D> CalculatePanelLocationsLLTest(Point2D anchor)
         {
-            return GridCorners(anchor).Where(p => IsInside(p, m_Boundary) && (m_Obstruction.Count < 3 || IsOutside(p, m_Obstruction))).ToList();
+            return GridCorners(anchor).Where(p => IsInside(p, m_Boundary) && m_Obstructions.All(o => o.Count < 3 || IsOutside(p, o))).ToList();
         }
 
         /// <summary>

@@ -31,6 +31,9 @@ namespace TorreMex
         private void CheckCurrentDwgIsSolar_ReadData()
         {
             Document acDoc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            // With no drawing open there is nothing to read; BecameCurrent reads the first one.
+            if (acDoc == null)
+                return;
             using (acDoc.LockDocument())
             {
                 EGBcadClientDocHandler ehBcadDocHandler = new EGBcadClientDocHandler("dwg");
@@ -190,7 +193,7 @@ namespace TorreMex
 
                     foreach (ObjectId objId in blkTblRec)
                     {
-                        BlockReference obj = acTrans.GetObject(objId, TD.OpenMode.ForWrite) as TD.BlockReference;
+                        BlockReference obj = acTrans.GetObject(objId, TD.OpenMode.ForRead) as TD.BlockReference;
                         if (null != obj)
                         {
                             string InstID = ERXXDataHelper.GetXData(obj, ERXXDataHelper.EGInvariantName);

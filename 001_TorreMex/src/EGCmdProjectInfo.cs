@@ -17,8 +17,8 @@ namespace TorreMex
 
         public EGCmdProjectInfo()
         {
-            // Without a document the control, caretaker and BOM stay null, and the OK and Cancel
-            // handlers dereference uc and BOM.
+            // Without a document the control, caretaker and BOM stay null, and the OK handler
+            // dereferences uc and BOM.
             if (EGSolarApp.Instance().TheDocument != null)
             {
                 uc = new UCProjectInfo();
@@ -57,9 +57,9 @@ namespace TorreMex
 
         protected override void CancelClicked(object sender, RoutedEventArgs e)
         {
-            // Restores only when the BOM tab is active, so BOM edits cancelled from another tab
-            // remain.
-            if (uc.BOMTabActive && BOMDetailsCareTaker != null)
+            // Restores whichever tab is active, so BOM edits made before switching tabs are undone
+            // too.
+            if (BOMDetailsCareTaker != null)
             {
                 BOM.RestoreMemento(BOMDetailsCareTaker.Memento);
             }

@@ -195,6 +195,7 @@ namespace TorreMex
                 // An empty first obstruction is treated as no obstructions at all.
                 if (obstructionsWCS.First().Count() != 0)
                 {
+                    var obstructions = new List<IEnumerable<MathNet.Spatial.Euclidean.Point2D>>();
                     foreach (var pntCollection in sampledBdryWCS.Skip(1))
                     {
                         IEnumerable<MathNet.Spatial.Euclidean.Point2D> obst = pntCollection
@@ -202,8 +203,9 @@ namespace TorreMex
                                                                               .Select(ps => ps.GetPoint()).Select(p => p.TransformBy(matW2P))
                                                                               .Select(pt => new MathNet.Spatial.Euclidean.Point2D(pt.X, pt.Y));
                         MathNet.Spatial.Euclidean.Polygon2D s = new MathNet.Spatial.Euclidean.Polygon2D(obst);
-                        m_Calc = new EGSPanelCalculator(refPoly, panelWidth, panelHt, RowSpacingAlongSolarPlane, ColumnSpacing, IsStaggered, obst);
+                        obstructions.Add(obst);
                     }
+                    m_Calc = new EGSPanelCalculator(refPoly, panelWidth, panelHt, RowSpacingAlongSolarPlane, ColumnSpacing, IsStaggered, obstructions);
                 }
                 else
                 {

@@ -186,7 +186,7 @@ namespace TorreMex
 
 
         /// <summary>
-        /// Leaves flat placement, and horizontal supports, unchanged. Otherwise it re-bases the
+        /// Leaves flat placement, horizontal and parallel supports unchanged. Otherwise it re-bases the
         /// plane so its X axis follows the line where it meets the support, keeping panel rows
         /// parallel to the support's slope line.
         /// </summary>
@@ -197,8 +197,10 @@ namespace TorreMex
             if (!IsPPTilted || !canOrientTowardsGround)
                 return PlacementPlane;
             var testpl = PlacementPlane;
-            // Assumes the planes intersect. Parallel planes would leave no line to use.
+            // Parallel planes leave no line to use; the plane then already lies along the support.
             Line3d ln = testpl.IntersectWith(supportPlane);
+            if (ln == null)
+                return PlacementPlane;
             Vector3d ang = ln.Direction;
             Vector3d nDir = testpl.Normal.CrossProduct(ang);
             testpl = new Plane(Point3d.Origin + testpl.Normal * 100000, ang, nDir);
@@ -372,7 +374,7 @@ namespace TorreMex
                     }
                 }
                 if (insertAtFront)
-                    sampledBdryWCS = sampledBdryWCS.ToList().Union(pts3d1);
+                    sampledBdryWCS = pts3d1.Union(sampledBdryWCS.ToList());
                 else
                     sampledBdryWCS = sampledBdryWCS.ToList().Union(pts3d1);
             }

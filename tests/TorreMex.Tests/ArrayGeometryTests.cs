@@ -70,12 +70,14 @@ namespace TorreMex.Tests
         public void JigWithObstructionKeepsPanelsOutsideIt()
         {
             Point3d[] chimney = { new Point3d(4000, 1000, 0), new Point3d(6000, 1000, 0), new Point3d(6000, 3000, 0), new Point3d(4000, 3000, 0) };
-            List<EGSPanelInstCadData> panels = RunJig(true, Roof, chimney);
+            Point3d[] vent = { new Point3d(500, 500, 0), new Point3d(1500, 500, 0), new Point3d(1500, 1500, 0), new Point3d(500, 1500, 0) };
+            List<EGSPanelInstCadData> panels = RunJig(true, Roof, chimney, vent);
             Assert.InRange(panels.Count, 1, 29);
             Assert.All(panels, p =>
             {
                 Point3d[] c = p.GetPanelBoundary().Cast<Point3d>().ToArray();
                 Assert.True(c.Max(q => q.X) <= 4000 + 1e-6 || c.Min(q => q.X) >= 6000 - 1e-6 || c.Max(q => q.Y) <= 1000 + 1e-6 || c.Min(q => q.Y) >= 3000 - 1e-6);
+                Assert.True(c.Max(q => q.X) <= 500 + 1e-6 || c.Min(q => q.X) >= 1500 - 1e-6 || c.Max(q => q.Y) <= 500 + 1e-6 || c.Min(q => q.Y) >= 1500 - 1e-6);
             });
         }
 
@@ -130,6 +132,10 @@ namespace TorreMex.Tests
 
             Assert.False(flatX.IsParallelTo(roofX));
             Assert.Equal(0, roofX.DotProduct(roof.Normal), 9);
+
+            // A support parallel to the panels leaves the placement plane as it is.
+            pgData.SupportPlane = EGSolarGeometryHelper.SupportPlane = new Plane(Point3d.Origin, pgData.SolarPlane.Normal);
+            Assert.True(EGSolarGeometryHelper.GetPanelPlacementPlane(pgData).Normal.IsParallelTo(pgData.SolarPlane.Normal));
         }
     }
 }
