@@ -1,4 +1,5 @@
 using EGSolar;
+using System.Globalization;
 using System.Text;
 
 namespace TormeLin
@@ -24,9 +25,9 @@ namespace TormeLin
             sb.AppendLine(s);
             foreach (EGSBomLineItem item in CurrentBOM.GetBOMLineItems())
             {
-                string newLineItem = string.Format("{0},{1},{2},{3},{4}",
-                    item.PartName,
-                    item.PartDescription,
+                string newLineItem = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}",
+                    CSVField(item.PartName),
+                    CSVField(item.PartDescription),
                     item.Quantity,
                     item.UnitPrice,
                     item.Quantity * item.UnitPrice
@@ -62,18 +63,31 @@ namespace TormeLin
         private void GetDiscountData(StringBuilder sb)
         {
             // Summary rows put a space after the comma, unlike the line-item rows.
-            var total = string.Format("{0}, {1}", "Project total", CurrentBOM.TotalPrice);
+            var total = string.Format(CultureInfo.InvariantCulture, "{0}, {1}", "Project total", CurrentBOM.TotalPrice);
             sb.AppendLine(total);
-            var discount = string.Format("{0}, {1}", "Discount percent", CurrentBOM.Discount);
+            var discount = string.Format(CultureInfo.InvariantCulture, "{0}, {1}", "Discount percent", CurrentBOM.Discount);
             sb.AppendLine(discount);
-            var Sprice = string.Format("{0}, {1}", "Selling price", CurrentBOM.SellingPrice);
+            var Sprice = string.Format(CultureInfo.InvariantCulture, "{0}, {1}", "Selling price", CurrentBOM.SellingPrice);
             sb.AppendLine(Sprice);
             // This row appears only when rounding is required, so the section does not always have
             // the same number of rows.
             if (CurrentBOM.IsRoundingupRequired) {
-                var roundup = string.Format("{0}, {1}", "Roundup factor", CurrentBOM.RoundingupFactor);
+                var roundup = string.Format(CultureInfo.InvariantCulture, "{0}, {1}", "Roundup factor", CurrentBOM.RoundingupFactor);
                 sb.AppendLine(roundup);
             }
+        }
+
+        /// <summary>
+        /// Quotes a text field that holds a comma, quote or line break, doubling its quotes, so it
+        /// stays one column.
+        /// </summary>
+        static string CSVField(string text)
+        {
+            if (text != null && text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+            {
+                return "\"" + text.Replace("\"", "\"\"") + "\"";
+            }
+            return text;
         }
     }
 }

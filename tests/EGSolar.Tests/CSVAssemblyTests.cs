@@ -37,6 +37,15 @@ public class CSVAssemblyTests
         bom.RoundingupFactor = 100;
         Assert.EndsWith("Selling price, 2300" + Environment.NewLine + "Roundup factor, 100" + Environment.NewLine,
             new CSVAssembly().EGSBOMExportToCSV().ToString());
+
+        // A comma in a description or in a price keeps each value under its own header.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        bom.LineItems[1].PartDescription = "Rail, 2 m";
+        csv = new CSVAssembly().EGSBOMExportToCSV().ToString();
+        Assert.Contains(Environment.NewLine + "R2,\"Rail, 2 m\",4,12.5,50" + Environment.NewLine, csv);
+        Assert.Contains("Roundup factor, 100", csv);
+        Assert.Contains("Selling price, 2300", csv);
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
     }
 
     [Fact]
