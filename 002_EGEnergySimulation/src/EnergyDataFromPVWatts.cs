@@ -167,6 +167,8 @@ namespace EGEnergySimulation
 				catch (Exception ex)
 				{
 					EGLogger.Instance().Log.Info("GetPVWattsOutPutData() Exception:" + ex.ToString());
+					// A reply that cannot be read is reported through Errors, not taken for an empty one.
+					PVWattsOutputObj = new response { errors = new responseErrors { error = ex.Message } };
 				}
 			}
 			return PVWattsOutputObj;
