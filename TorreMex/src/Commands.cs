@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Bricscad.ApplicationServices;
-using Bricscad.ApplicationServices;
 using EGBase;
 using EGSolar;
 using EGSolarUI;
@@ -179,7 +178,6 @@ namespace TorreMex
         {
             try
             {
-                DocumentCollection docMgr = Bricscad.ApplicationServices.Application.DocumentManager;
                 Document acDoc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
 
                 if (e.Document != null)

@@ -6,7 +6,6 @@ using EGSolar;
 using ERXBase;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
-using TG = Teigha.Geometry;
 using TD = Teigha.DatabaseServices;
 
 namespace TorreMex
@@ -156,7 +155,6 @@ namespace TorreMex
         /// </summary>
         public void Database_ObjectErased(object sender, ObjectErasedEventArgs e)
         {
-            bool bIsCmd = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.CommandInProgress == string.Empty;
             string instname = ""; 
             AllObjIDNameCollection.TryGetValue(e.DBObject.ObjectId, out instname);
 

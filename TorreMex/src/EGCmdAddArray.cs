@@ -203,7 +203,6 @@ namespace TorreMex
                 ObjectId[] ids = subEntityPath.GetObjectIds();
                 // ids[0] is the top-level entity in the subentity path.
                 Entity acEntity = acTrans.GetObject(ids[0], OpenMode.ForWrite) as Entity;
-                SubentityId id = subEntityPath.SubentId;
 
                 using (Entity sub = acEntity.GetSubentity(subEntityPath))
                 {

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using Application = Bricscad.ApplicationServices.Application;
 using System.Collections.Generic;
-using Point2d = Teigha.Geometry.Point2d;
 using System.Linq;
 using System;
 using MathNet.Spatial.Euclidean;

@@ -64,8 +64,7 @@ namespace TorreMex
         /// </summary>
         private static ObjectId GetArrayBlock(EGSPanelsArray arr)
         {
-            ObjectId id = ObjectId.Null;
-            id = ERXBcadHelper.GetBlockByName(arr.InvariantName);
+            ObjectId id = ERXBcadHelper.GetBlockByName(arr.InvariantName);
             if (id.IsNull)
             {
                 id= CreateArrayBlockActual(arr);
@@ -101,8 +100,7 @@ namespace TorreMex
         /// </summary>
         private static ObjectId GetPanelSpecBlock(EGSPanelSpec pSpec)
         {
-            ObjectId id = ObjectId.Null;
-            id = ERXBcadHelper.GetBlockByName(GetPanelSpecCADBlockName(pSpec));
+            ObjectId id = ERXBcadHelper.GetBlockByName(GetPanelSpecCADBlockName(pSpec));
             if (id.IsNull)
             {
                 id = CreateSpecBlockActual(pSpec);
@@ -142,8 +140,6 @@ namespace TorreMex
         /// </summary>
         public static void EraseAllUnwantedTrialNameBlock()
         {
-            // DBMOD is read before any changes are made.
-            var dbmod = Convert.ToBoolean(Application.GetSystemVariable("DBMOD"));
             string trialMarker = EGSolarApp.Instance().m_strTrialMarker;
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;

@@ -98,16 +98,12 @@ namespace Teigha.DatabaseServices
             BlockTableId = Add(table);
             table.Add(new BlockTableRecord { Name = BlockTableRecord.ModelSpace });
             NamedObjectsDictionaryId = Add(new DBDictionary());
-            Modified = false;
         }
 
         public ObjectId BlockTableId { get; }
         public ObjectId NamedObjectsDictionaryId { get; }
         public TransactionManager TransactionManager { get; }
         public UnitsValue Insunits { get; } = UnitsValue.Millimeters;
-
-        /// <summary>Changed since the last save (the DBMOD variable).</summary>
-        internal bool Modified { get; set; }
 
         public event IdMappingEventHandler BeginDeepClone;
         public event ObjectEventHandler ObjectAppended;
@@ -127,7 +123,6 @@ namespace Teigha.DatabaseServices
                 obj.Database = this;
                 obj.Number = ++s_lastNumber;
                 m_objects.Add(obj.Number, obj);
-                Modified = true;
                 ObjectAppended?.Invoke(this, new ObjectEventArgs(obj));
                 obj.AddOwned(this);
             }
@@ -136,14 +131,12 @@ namespace Teigha.DatabaseServices
 
         internal void OnErased(DBObject obj)
         {
-            Modified = true;
             ObjectErased?.Invoke(this, new ObjectErasedEventArgs(obj));
         }
 
         internal void Save()
         {
             BeginSave?.Invoke(this, new DatabaseIOEventArgs());
-            Modified = false;
         }
     }
 
@@ -209,7 +202,6 @@ namespace Teigha.DatabaseServices
                     }
                     group.Add(tv);
                 }
-                Changed();
             }
         }
 
@@ -233,14 +225,6 @@ namespace Teigha.DatabaseServices
         /// <summary>Adds the objects this one owns once it joins a database.</summary>
         internal virtual void AddOwned(Database db)
         {
-        }
-
-        internal void Changed()
-        {
-            if (Database != null)
-            {
-                Database.Modified = true;
-            }
         }
     }
 
@@ -272,13 +256,7 @@ namespace Teigha.DatabaseServices
 
     public class Xrecord : DBObject
     {
-        private ResultBuffer m_data;
-
-        public ResultBuffer Data
-        {
-            get { return m_data; }
-            set { m_data = value; Changed(); }
-        }
+        public ResultBuffer Data { get; set; }
     }
 
     /// <summary>Named entries, each an object of the same database; names ignore case.</summary>
@@ -305,7 +283,6 @@ namespace Teigha.DatabaseServices
                 m_entries[name].Erase();
             }
             m_entries[name] = obj;
-            Changed();
             return Database.Add(obj);
         }
     }

@@ -12,15 +12,6 @@ namespace Bricscad.ApplicationServices
     public static class Application
     {
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
-
-        public static object GetSystemVariable(string name)
-        {
-            if (string.Equals(name, "DBMOD", StringComparison.OrdinalIgnoreCase))
-            {
-                return DocumentManager.MdiActiveDocument.Database.Modified ? 1 : 0;
-            }
-            throw new Teigha.Runtime.Exception("eInvalidInput");
-        }
     }
 
     public class DocumentCollectionEventArgs : EventArgs
@@ -153,9 +144,6 @@ namespace Bricscad.ApplicationServices
         public Editor Editor { get; }
         public TransactionManager TransactionManager => Database.TransactionManager;
 
-        /// <summary>The running command's name, empty when none runs.</summary>
-        public string CommandInProgress { get; private set; } = string.Empty;
-
         public event CommandEventHandler CommandWillStart;
         public event CommandEventHandler CommandEnded;
         public event CommandEventHandler CommandCancelled;
@@ -172,17 +160,14 @@ namespace Bricscad.ApplicationServices
         internal void RunCommand(string name, Action body)
         {
             var args = new CommandEventArgs(name.ToUpperInvariant());
-            CommandInProgress = args.GlobalCommandName;
             CommandWillStart?.Invoke(this, args);
             try
             {
                 body();
-                CommandInProgress = string.Empty;
                 CommandEnded?.Invoke(this, args);
             }
             catch (Exception e)
             {
-                CommandInProgress = string.Empty;
                 CommandCancelled?.Invoke(this, args);
                 Editor.WriteMessage("\n" + ((e as TargetInvocationException)?.InnerException ?? e) + "\n");
             }

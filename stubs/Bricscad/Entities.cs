@@ -75,7 +75,6 @@ namespace Teigha.DatabaseServices
         public void TransformBy(Matrix3d transform)
         {
             BlockTransform = transform * BlockTransform;
-            Changed();
         }
     }
 
@@ -193,13 +192,11 @@ namespace Teigha.DatabaseServices
             Corners = Enumerable.Range(0, 8)
                 .Select(i => new Point3d(((i & 1) - 0.5) * x, ((i >> 1 & 1) - 0.5) * y, ((i >> 2) - 0.5) * z))
                 .ToArray();
-            Changed();
         }
 
         public void TransformBy(Matrix3d transform)
         {
             Corners = Corners.Select(p => p.TransformBy(transform)).ToArray();
-            Changed();
         }
     }
 }
