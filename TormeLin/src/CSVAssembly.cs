@@ -56,8 +56,8 @@ namespace TormeLin
         void AddProjectname(StringBuilder sb)
         {
             string prjName = EGSolarApp.Instance().TheDocument.LocationDetails.Name;
-            string files = string.Format("{0}, {1}", "Project name:", prjName);
-            sb.AppendLine(files);
+            string prjNameLine = string.Format("{0}, {1}", "Project name:", prjName);
+            sb.AppendLine(prjNameLine);
         }
 
         private void GetDiscountData(StringBuilder sb)

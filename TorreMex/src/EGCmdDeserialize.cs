@@ -15,9 +15,9 @@ namespace TorreMex
         /// </summary>
         protected override void Excute()
         {
-            string tmepFolderPath = Path.GetTempPath();
-            string tmepFilePath = Path.Combine(tmepFolderPath, @"EGSolar.data");
-            EGSolarDocument.DeserializeDoc(tmepFilePath);
+            string tempFolderPath = Path.GetTempPath();
+            string tempFilePath = Path.Combine(tempFolderPath, @"EGSolar.data");
+            EGSolarDocument.DeserializeDoc(tempFilePath);
         }
     }
 }

@@ -65,7 +65,6 @@ namespace TorreMex
         {
             Document doc = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
-            Database db = doc.Database;
             // Editor prompts need the dialog host handed over for the duration of user
             // interaction; disposing the returned object gives control back to the dialog.
             using (ed.StartUserInteraction(FormsDlgHost))
@@ -101,9 +100,9 @@ namespace TorreMex
                     double x = pt2.X - pt1.X;
                     double y = pt2.Y - pt1.Y;
                     double z = pt2.Z - pt1.Z;
-                    Vector3d norhtdir = new Vector3d(x, y, z);
+                    Vector3d northDir = new Vector3d(x, y, z);
                     // A purely vertical pick has no XY component, so normx would be zero.
-                    if (norhtdir.IsParallelTo(Vector3d.ZAxis))
+                    if (northDir.IsParallelTo(Vector3d.ZAxis))
                     {
                         EGLogger.Instance().UserLog.Error("Selected direction is Parallel To Z axis. So invalid direction.");
                         return;

@@ -22,7 +22,6 @@ namespace TorreMex
         List<EGSPanelInstCadData> m_lstPanelInsts = new List<EGSPanelInstCadData>() ;
         public override SamplerStatus Sampler(JigPrompts prompts)
         {
-            SamplerStatus status = SamplerStatus.OK;
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
             JigPromptPointOptions ppo = new JigPromptPointOptions("\nVertex(Enter to finish)");
@@ -77,8 +76,6 @@ namespace TorreMex
                 // complete set from one sample.
                 m_lstPanelInsts = new List<EGSPanelInstCadData>();
                 EGSolarGeometryHelper.CreatePanelBoundariesWCS(pts, spec, placementPl, SupportPlane, m_lstPanelInsts);
-
-                string msg = string.Format("panels count = {0}", m_lstPanelInsts.Count);
             }
 
             return SamplerStatus.OK;
@@ -91,7 +88,6 @@ namespace TorreMex
                 EGJDCreatePanelArray jigdata = JigData as EGJDCreatePanelArray;
                 var panelsArray = jigdata.PanelArray;
                 bool isStag = panelsArray.PlacementPref.IsPLStaggered;
-                Plane SolarPl = jigdata.SolarPlane;
 
                 var panelspecId = jigdata.PanelArray.PanelSpecId;
                 if (panelspecId == EGSolar.EGID.NullID)
@@ -110,11 +106,11 @@ namespace TorreMex
                 var boundPts = jigdata.BoundingPoints;
 
                 var panelPlacementPlane = jigdata.PanelPlacementPlane;
-                double RowSpacingAlongSolarPlane = panelsArray.PanelSpacing.RowSpacing;
+                double RowSpacing = panelsArray.PanelSpacing.RowSpacing;
                 double ColumnSpacing = panelsArray.PanelSpacing.ColumnSpacing;
                 // CreatePanels receives the row spacing projected onto the solar plane, not the
                 // raw RowSpacing; the column spacing is passed unchanged.
-                EGSolarGeometryHelper.GetProjectedDistanceOnSolarPlane(panelPlacementPlane, ht, RowSpacingAlongSolarPlane, width, ColumnSpacing, out var panelDistAlongSolarPl1, out var panelDistAlongSolarPl2);
+                EGSolarGeometryHelper.GetProjectedDistanceOnSolarPlane(panelPlacementPlane, ht, RowSpacing, width, ColumnSpacing, out var panelDistAlongSolarPl1, out var panelDistAlongSolarPl2);
          
                 CreatePanels(panelPlacementPlane, boundPts, this.SupportPlane, width, ht, panelDistAlongSolarPl1, ColumnSpacing, isStag);
             }
@@ -126,7 +122,6 @@ namespace TorreMex
 
         public override void Stop()
         {
-            Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
             EGJDCreatePanelArray jigdata = JigData as EGJDCreatePanelArray;
             // Hands over the panels from the last sample, or an empty list if no sample produced
             // any.

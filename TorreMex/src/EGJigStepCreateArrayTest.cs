@@ -4,7 +4,6 @@ using ERXBase;
 using EGSolar;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using Teigha.Geometry;
 using Teigha.GraphicsInterface;
@@ -59,10 +58,9 @@ namespace TorreMex
             Vector3d viewVec = Application.DocumentManager.MdiActiveDocument.Editor.GetCurrentView().ViewDirection;
             Line3d lineCurrPnt = new Line3d(currPnt, viewVec);
             Point3d[] pIsects = SupportPlane.IntersectWith(lineCurrPnt);
-            var arr = pIsects;
             // A parallel view ray gives no intersection; the previous layout is kept and OK is
             // returned so the jig keeps running.
-            if (arr == null)
+            if (pIsects == null)
             {
                 return sampStatus;
             }
@@ -90,8 +88,8 @@ namespace TorreMex
             // works.
             Matrix3d WCS2PlaneMatrix = Matrix3d.WorldToPlane(panelPlane);
             // Project the picked point onto the Panel plane - this is the base point of the array
-            Point3d basePntPanladPlane = panelPlane.GetClosestPointTo(pntIntersect).GetPoint().TransformBy(WCS2PlaneMatrix);
-            MathNet.Spatial.Euclidean.Point2D basePnt2D = new MathNet.Spatial.Euclidean.Point2D(basePntPanladPlane.X, basePntPanladPlane.Y);
+            Point3d basePntPanelPlane = panelPlane.GetClosestPointTo(pntIntersect).GetPoint().TransformBy(WCS2PlaneMatrix);
+            MathNet.Spatial.Euclidean.Point2D basePnt2D = new MathNet.Spatial.Euclidean.Point2D(basePntPanelPlane.X, basePntPanelPlane.Y);
             // Panel locations come back as 2D plane coordinates with Z set to 0 before they are
             // mapped back to world space.
             IEnumerable<Point3d> boundingRectGenerated =  m_Calc.CalculatePanelLocationsLLTest(basePnt2D).Select(pp => new Point3d(pp.X, pp.Y, 0));
@@ -125,12 +123,12 @@ namespace TorreMex
                         SupportPlane = jd.SupportPlane;
                         IEnumerable<IEnumerable<Point3d>> lstbdryRooftopWCS = jd.BoundingPointsLst;
                         Plane panelPlacementPlane = jd.PanelPlacementPlane;
-                        double lengthSpcng = arr.PanelSpacing.RowSpacing;
+                        double rowSpacing = arr.PanelSpacing.RowSpacing;
                         double columnSpacing = arr.PanelSpacing.ColumnSpacing;
                         double RowSpacingAlongSolarPlane = .0, ColSpacingAlongSolarPlane;
                         // Row spacing is converted to its length along the solar plane; column
                         // spacing is passed through unchanged.
-                        EGSolarGeometryHelper.GetProjectedDistanceOnSolarPlane(panelPlacementPlane, height, lengthSpcng,  width, columnSpacing, out RowSpacingAlongSolarPlane, out ColSpacingAlongSolarPlane);
+                        EGSolarGeometryHelper.GetProjectedDistanceOnSolarPlane(panelPlacementPlane, height, rowSpacing,  width, columnSpacing, out RowSpacingAlongSolarPlane, out ColSpacingAlongSolarPlane);
                         CreatePanels(panelPlacementPlane, lstbdryRooftopWCS, SupportPlane, width, height,  RowSpacingAlongSolarPlane, columnSpacing, isStaggered);
                     }
                 }
@@ -146,7 +144,6 @@ namespace TorreMex
         /// </summary>
         public override void Stop()
         {
-            Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
             EGJDCreatePanelArray jd = (EGJDCreatePanelArray)JigData;
             jd.PanelInstCadData = m_lstPanelInsts;
         }
@@ -156,8 +153,6 @@ namespace TorreMex
         /// </summary>
         public override bool WorldDraw(WorldDraw draw)
         {
-            Stopwatch swDraw = new Stopwatch();
-            swDraw.Start();
             foreach (EGSPanelInstCadData prtModel in m_lstPanelInsts)
             {
                 Point3dCollection pnt3dCol = prtModel.GetPanelBoundary();
@@ -169,8 +164,6 @@ namespace TorreMex
                     geom.Polyline(pl);
                 }
             }
-            swDraw.Stop();
-
             return true;
         }
 
