@@ -18,11 +18,6 @@ namespace EGSolar
         public Vector3D GeograhicNorth { get; set; }
 
         /// <summary>
-        /// True in the northern hemisphere.
-        /// </summary>
-        public bool IsNorth => Latitude >= 0;
-
-        /// <summary>
         /// North turned 90 degrees clockwise about Z.
         /// </summary>
         public Vector3D GetGeographicEast()

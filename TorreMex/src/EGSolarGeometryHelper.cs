@@ -33,7 +33,6 @@ namespace TorreMex
             var location = EGSolarApp.Instance().TheDocument.LocationDetails;
             var tiltAngRad = MathNet.Spatial.Units.Angle.FromDegrees(CurrentArray.TiltDeg).Radians;
 
-            var isNrthSouth = location.IsNorth;
             var geogEast = location.GetGeographicEast().ToBcadVector3d();
             var azmthAngRad = MathNet.Spatial.Units.Angle.FromDegrees(CurrentArray.AzimuthDeg).Radians;
             // Azimuth is measured clockwise from geographic east around +Z, hence the negated
@@ -45,10 +44,8 @@ namespace TorreMex
             // The plane origin is pushed 100000 units along the normal, so it lies well off the
             // support geometry.
             var testPt = Point3d.Origin + normalDir * 100000;
-            var plane = new Plane(testPt, normalDir);
-            // Replaces the plane above with one whose X axis is the azimuth axis, so panel rows
-            // run along it.
-            plane = new Plane(testPt, azmthAxis, normalDir.CrossProduct(azmthAxis));
+            // The plane's X axis is the azimuth axis, so panel rows run along it.
+            var plane = new Plane(testPt, azmthAxis, normalDir.CrossProduct(azmthAxis));
             if (CurrentArray.PlacementPref.IsPPFlat)
             {
                 var selectedface = supportPlane;
@@ -59,11 +56,9 @@ namespace TorreMex
                 var solarPlNormal = selectedface.Normal;
                 var zAxis = Vector3d.ZAxis;
                 double solarAngle = solarPlNormal.GetAngleTo(zAxis);
-                // -2*asin(-1) equals 2*pi. Angle*180/(2*pi) gives half the usual degree value, so
-                // the "> 90" test trips only above 180 degrees. GetAngleTo returns at most pi, so
-                // the test is never true here.
-                double RadianVal = -2 * Math.Asin(-1);
-                if ((solarAngle * 180 / RadianVal) > 90)
+                // A face whose normal is more than 90 degrees from +Z faces down, so its normal is
+                // flipped.
+                if ((solarAngle * 180 / Math.PI) > 90)
                     normalDir = -solarPlNormal;
                 else
                     normalDir = solarPlNormal;
@@ -116,7 +111,6 @@ namespace TorreMex
                 azmthAxis = geogEast.RotateBy(-1 * azmthAngRad, Vector3d.ZAxis);
                 normalDir = Vector3d.ZAxis.RotateBy(-1 * tiltAngRad, azmthAxis);
                 testPt = Point3d.Origin + normalDir * 100000;
-                plane = new Plane(testPt, normalDir);
                 plane = new Plane(testPt, azmthAxis, normalDir.CrossProduct(azmthAxis));
             }
 
@@ -136,10 +130,7 @@ namespace TorreMex
                 var geoNrth = EGSolarApp.Instance().TheDocument.LocationDetails.GeograhicNorth.ToBcadVector3d();
                 var vecFlat = vec.OrthoProjectTo(Vector3d.ZAxis);
                 double angle = geoNrth.GetAngleTo(vecFlat);
-                // This is 2*pi, so the result is half the angle in degrees. For example, a normal
-                // 90 degrees from north yields 45.
-                double RadianVal = -2 * Math.Asin(-1);
-                DegAngleVal = (angle * 180) / RadianVal;
+                DegAngleVal = (angle * 180) / Math.PI;
                 // The sign of the cross product about -Z chooses between the angle and 360 minus
                 // it, covering the full circle.
                 if (geoNrth.CrossProduct(vecFlat).DotProduct(new Vector3d(0, 0, -1)) < 0)
@@ -153,7 +144,7 @@ namespace TorreMex
             return DegAngleVal;
         }
         /// <summary>
-        /// Angle between the face normal and +Z, using the same 2*pi divisor as above. A horizontal
+        /// Angle in degrees between the face normal and +Z, rounded to 2 decimals. A horizontal
         /// face, up or down, returns 0.
         /// </summary>
         public static double GetSupportFaceTiltDeg(Plane selectedface)
@@ -163,10 +154,8 @@ namespace TorreMex
             double DegAngleVal = 0;
             if (!vec.IsParallelTo(zUP))
             {
-                var vecFlat = selectedface.Normal;
-                double angle = zUP.GetAngleTo(vecFlat);
-                double RadianVal = -2 * Math.Asin(-1);
-                DegAngleVal = (angle * 180) / RadianVal;
+                double angle = zUP.GetAngleTo(vec);
+                DegAngleVal = (angle * 180) / Math.PI;
                 DegAngleVal = Math.Round(DegAngleVal, 2);
             }
 
@@ -175,13 +164,11 @@ namespace TorreMex
 
         internal static Plane GetPanelPlacementPlane(EGJDCreatePanelArray pgData)
         {
-            var SolarPlane = pgData.SolarPlane;
+            var solarPlane = pgData.SolarPlane;
             var isTilted = !pgData.PanelArray.PlacementPref.IsPPFlat;
-            var SupportPlane = pgData.SupportPlane;
+            var supportPlane = pgData.SupportPlane;
 
-            Plane OrientedPlacementPlane = GetOrientedPlacementPlane(SolarPlane, isTilted, SupportPlane);
-
-            return OrientedPlacementPlane;
+            return GetOrientedPlacementPlane(solarPlane, isTilted, supportPlane);
         }
 
 
@@ -201,9 +188,9 @@ namespace TorreMex
             Line3d ln = testpl.IntersectWith(supportPlane);
             if (ln == null)
                 return PlacementPlane;
-            Vector3d ang = ln.Direction;
-            Vector3d nDir = testpl.Normal.CrossProduct(ang);
-            testpl = new Plane(Point3d.Origin + testpl.Normal * 100000, ang, nDir);
+            Vector3d lineDir = ln.Direction;
+            Vector3d nDir = testpl.Normal.CrossProduct(lineDir);
+            testpl = new Plane(Point3d.Origin + testpl.Normal * 100000, lineDir, nDir);
             return testpl;
         }
 
@@ -230,16 +217,14 @@ namespace TorreMex
         public static IEnumerable<Point3d> GetSampledCrvBdry(CurveBoundary bdry, IEnumerable<Point3d> sampledBdryWCS)
         {
             var crvBry = bdry.Contour;
-            var crvBdryAxisDir2D = crvBry.Orientation2d;
-            var curvAxisDir3D = crvBry.Orientation3d;
 
             var ents = crvBry.GetCurve3ds();
             foreach (var e in ents)
             {
 
                 // Assumes every edge is an ExternalCurve3d. Any other type makes the cast null.
-                var tsandpd = (e as ExternalCurve3d).NativeCurve.GetSamplePoints(10);
-                IEnumerable<Point3d> pts3d = tsandpd.Select(x => x.Point);
+                var samplePts = (e as ExternalCurve3d).NativeCurve.GetSamplePoints(10);
+                IEnumerable<Point3d> pts3d = samplePts.Select(x => x.Point);
 
                 bool insertAtFront = false;
                 bool reversePts3d = false;
@@ -307,19 +292,18 @@ namespace TorreMex
             }
             IEnumerable<IEnumerable<Point3d>> revSampledBdryWCS = sampledBdryWCS.Reverse().AsEnumerable();
             var skipFirstItem = revSampledBdryWCS.Skip(1);
-            var xyz12 = new List<IEnumerable<Point3d>>();
-            List<Point3d> xyz = new List<Point3d>();
+            List<Point3d> otherLoopsPts = new List<Point3d>();
             foreach (var item in skipFirstItem)
             {
-                xyz.AddRange(item);
+                otherLoopsPts.AddRange(item);
             }
-            var xyz1 = revSampledBdryWCS.ElementAt(0);
-            var xyz11 = new List<IEnumerable<Point3d>>();
-            var xyz123 = new List<IEnumerable<Point3d>>();
+            var lastLoopPts = revSampledBdryWCS.ElementAt(0);
+            var lastLoopLst = new List<IEnumerable<Point3d>>();
+            var otherLoopsLst = new List<IEnumerable<Point3d>>();
 
-            xyz11.Add(xyz1);
-            xyz123.Add(xyz);
-            listlstPts = xyz11.Union(xyz123).ToList();
+            lastLoopLst.Add(lastLoopPts);
+            otherLoopsLst.Add(otherLoopsPts);
+            listlstPts = lastLoopLst.Union(otherLoopsLst).ToList();
             return listlstPts;
         }
         /// <summary>
@@ -333,8 +317,8 @@ namespace TorreMex
             var ents = crvBry.GetCurve3ds();
             foreach (var e in ents)
             {
-                var tsandpd = (e as ExternalCurve3d).NativeCurve.GetSamplePoints(100);
-                var pts3d1 = tsandpd.Select(x => x.Point);
+                var samplePts = (e as ExternalCurve3d).NativeCurve.GetSamplePoints(100);
+                var pts3d1 = samplePts.Select(x => x.Point);
 
                 bool insertAtFront = false;
                 bool reversePts3d = false;
@@ -425,8 +409,7 @@ namespace TorreMex
                 PolylineVertex3d pt = Tx.GetObject(acObjId, OpenMode.ForRead) as PolylineVertex3d;
                 res.Add(pt.Position);
             }
-            var brep = res.AsEnumerable();
-            return new List<IEnumerable<Point3d>> { brep }; ;
+            return new List<IEnumerable<Point3d>> { res };
         }
 
         /// <summary>
@@ -487,7 +470,6 @@ namespace TorreMex
         /// </summary>
         public static Plane GetSupportPlanePolyline3DTest(Polyline3d acPoly3d, IEnumerable<IEnumerable<Point3d>> acPts3d)
         {
-            var lastPlaneNormalRef = new Plane();
             var acpoly3dplane = acPoly3d.GetPlane().Normal;
 
             double xDot = acpoly3dplane.DotProduct(Vector3d.ZAxis);
@@ -501,7 +483,6 @@ namespace TorreMex
 
         public static Plane GetSupportPlanePolyline3D(Polyline3d acPoly3d, IEnumerable<Point3d> acPts3d)
         {
-            var lastPlaneNormalRef = new Plane();
             var imp = acPoly3d.GetPlane().Normal;
             Vector3d Normal = imp;
             double xDot = Normal.DotProduct(Vector3d.ZAxis);
@@ -513,7 +494,6 @@ namespace TorreMex
         }
         public static Plane GetSupportPlanePolyline2D(Polyline pl)
         {
-            var lastPlaneNormalRef = new Plane();
             var imp = pl.GetPlane().Normal;
             Vector3d Normal = imp;
             double xDot = Normal.DotProduct(Vector3d.ZAxis);
@@ -571,8 +551,6 @@ namespace TorreMex
                 Vector3d CrVecDir_XN = new Vector3d(DirX.X / DirXN, DirX.Y / DirXN, DirX.Z / DirXN);
 
                 Point3d ptWithSpacing = ProjPt2 + (CrVecDir_XN) * Spacing;
-
-                double ActualDist2 = ptWithSpacing.DistanceTo(ProjPt2);
 
                 Point3d FinalPt_OnSolarPlane = ptWithSpacing.Project(solarPl, solarPl.Normal);
 
@@ -633,11 +611,11 @@ namespace TorreMex
         static private double GetAbsDistFromPlInDir(Point3d pt, Vector3d dir, Plane pl)
         {
             Line3d ln = new Line3d(pt, dir);
-            var planeWHoleBdry = pl.IntersectWith(ln);
+            var isectPts = pl.IntersectWith(ln);
             double Dist = 0;
-            if (planeWHoleBdry.Any())
+            if (isectPts.Any())
             {
-                var pt2 = planeWHoleBdry[0];
+                var pt2 = isectPts[0];
                 Dist = pt.DistanceTo(pt2);
             }
             return Math.Abs(Dist);

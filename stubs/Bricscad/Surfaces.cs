@@ -40,13 +40,7 @@ namespace Teigha.Geometry
         public CompositeCurve3d(Point3d[] vertices)
         {
             edges = vertices.Select((p, i) => new ExternalCurve3d(new LineSegment3d(p, vertices[(i + 1) % vertices.Length]))).ToArray<Curve3d>();
-            Orientation2d = edges.Select(e => true).ToArray();
-            Orientation3d = Orientation2d;
         }
-
-        /// <summary>Sense of each edge in the loop: true when it runs along the loop direction.</summary>
-        public bool[] Orientation2d { get; }
-        public bool[] Orientation3d { get; }
 
         public Curve3d[] GetCurve3ds() => edges;
     }
