@@ -419,17 +419,15 @@ namespace TorreMex
         public static bool CheckIfCoplanar(Transaction Tx, Polyline3d acPoly3d, Plane supportplane)
         {
             var res = new List<Point3d>();
-            var newPts = new Point3dCollection();
             double e1 = Math.Pow(10, -6);
             bool isPlaneEqual = true;
             foreach (ObjectId acObjId in acPoly3d)
             {
                 PolylineVertex3d pt = Tx.GetObject(acObjId, OpenMode.ForRead) as PolylineVertex3d;
                 res.Add(pt.Position);
-                newPts.Add(pt.Position);
                 for (int j = 0; j < res.Count; j++)
                 {
-                    if (Math.Abs(supportplane.GetSignedDistanceTo(newPts[j])) < e1)
+                    if (Math.Abs(supportplane.GetSignedDistanceTo(res[j])) < e1)
                         isPlaneEqual = true;
                     else
                     {
@@ -439,7 +437,6 @@ namespace TorreMex
                 }
                 if (!isPlaneEqual)
                 {
-                    isPlaneEqual = false;
                     break;
                 }
             }

@@ -405,8 +405,6 @@ namespace Teigha.Geometry
             items.AddRange(points);
         }
 
-        public Point3d this[int index] => items[index];
-
         public void Add(Point3d p) => items.Add(p);
 
         public IEnumerator<Point3d> GetEnumerator() => items.GetEnumerator();
